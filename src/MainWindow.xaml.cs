@@ -18,7 +18,7 @@ namespace UnicodeTranslate
             InitializeComponent();
         }
         //blizzard native regex
-        Regex regex= new Regex(@"(\\x[0-9a-fA-F]{2}){3}", RegexOptions.Compiled);
+        Regex regex= new Regex(@"\\x[eE][0-9a-fA-F](\\x[89abAB][0-9a-fA-F]){2}", RegexOptions.Compiled);
         private enum UnicodeOutputType{
             Origin,
             String,
@@ -187,8 +187,9 @@ namespace UnicodeTranslate
                     translateStats = TranslateStats.Wait;
                     return;
                 }
-                // The pattern matches exactly three \xHH escapes, so only 3-byte UTF-8 sequences
-                // are decoded. Shorter or longer sequences stay escaped in the output.
+                // The pattern matches a 3-byte UTF-8 sequence, a lead byte E0-EF and two continuation
+                // bytes, so a match starts on a character boundary and only 3-byte sequences are
+                // decoded. Shorter or longer sequences stay escaped in the output.
                 MatchCollection matches = regex.Matches(content);
                 String match;
                 int tempData;
