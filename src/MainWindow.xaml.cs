@@ -121,16 +121,16 @@ namespace UnicodeTranslate
                 switch (unicodeType)
                 {
                     case UnicodeOutputType.Origin:
-                        UnicodeTextBox.Text = content.ToString();
+                        UnicodeTextBox.Text = content;
                         break;
                     case UnicodeOutputType.String:
-                        UnicodeTextBox.Text = "\"" + content.ToString() + "\"";
+                        UnicodeTextBox.Text = "\"" + content + "\"";
                         break;
                     case UnicodeOutputType.Text:
-                        UnicodeTextBox.Text = "StringToText(\"" + content.ToString() + "\")";
+                        UnicodeTextBox.Text = "StringToText(\"" + content + "\")";
                         break;
                     case UnicodeOutputType.Message:
-                        UnicodeTextBox.Text = "TriggerDebugOutput(1, StringToText(\"" + content.ToString() + "\"), true);";
+                        UnicodeTextBox.Text = "TriggerDebugOutput(1, StringToText(\"" + content + "\"), true);";
                         break;
 
                 }
