@@ -159,7 +159,7 @@ namespace UnicodeTranslate
                 String content = UnicodeTextBox.Text;
                 //translate only unicode code to origin string, other char in input will not be touched
                 //for summary invalid char just return output as unicode
-                bool needTranslate = false;
+                bool hasInvalidChar = false;
                 // Each character above 255 is listed after this prefix, separated by a full-width
                 // comma, and the result replaces the decoded text.
                 String collector = "存在无效的字符：";
@@ -169,7 +169,7 @@ namespace UnicodeTranslate
                     // stops decoding of the whole input.
                     if (ch > 255)
                     {
-                        if (needTranslate)
+                        if (hasInvalidChar)
                         {
                             collector += "，" + ch.ToString();
                         }
@@ -177,10 +177,10 @@ namespace UnicodeTranslate
                         {
                             collector += ch.ToString();
                         }
-                        needTranslate = true;
+                        hasInvalidChar = true;
                     }
                 }
-                if (needTranslate)
+                if (hasInvalidChar)
                 {
                     translateStats = TranslateStats.ToOrigin;
                     OriginTextBox.Text = collector;
